@@ -1,0 +1,11 @@
+namespace ExcelConfigExport
+{
+    public class XExcelColInfo
+    {
+        public string colName;
+        public int colIndex;
+        public string colType;
+        public string colShareType;
+        public string desc;
+    }
+}
