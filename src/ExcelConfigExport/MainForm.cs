@@ -223,6 +223,8 @@ namespace ExcelConfigExport
                     m_exportNum++;
                     m_XmlCfg.UpdateMD5Node(One);
                 }
+                else
+                    HandleFailed(One, excelName);
             }
 
             ExportMgr();

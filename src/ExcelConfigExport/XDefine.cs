@@ -38,7 +38,7 @@ namespace ExcelConfigExport
 
     public enum ECodeLanguageType
     {
-        CS = 0,     // 导出的类是 C# 的类
+        Language_CS = 0,     // 导出的类是 C# 的类
     }
     #endregion
 

@@ -472,7 +472,7 @@ namespace ExcelConfigExport
                 Dictionary<string,HashSet<object>> refIdxList = refPair.Value;
                 var refSplit = refKey.Split('.');
                 var refField = refSplit[0];
-                refList[refField] = new List<string>();
+                refList.TryAdd(refField, new List<string>());
                 foreach (var sKey in refIdxList)
                 {
                     refList[refField].Add(sKey.Key);

@@ -21,6 +21,14 @@ namespace Welritra {
             }
         } 
 
+        /// <summary>
+        /// Adds a table's manager under its file name: the generated DescHelper.RegisterAll calls it.
+        /// </summary>
+        public void Register(string fileName, IConfigManager configMgr)
+        {
+            m_allConfigMgr[fileName] = configMgr;
+        }
+
         public void SetFilePath(string path)
         {
             filePath = path;

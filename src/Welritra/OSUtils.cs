@@ -4,7 +4,7 @@ namespace Welritra
 {
     public static class OSUtils
     {
-        static OSType m_osType = OSType.Unknown;
+        static OSType m_osType = OSType.None;
 
         #region 检查操作系统类型
 
@@ -22,7 +22,7 @@ namespace Welritra
 
         private static void Init()
         {
-            if (m_osType != OSType.Unknown)
+            if (m_osType != OSType.None)
             {
                 return;
             }

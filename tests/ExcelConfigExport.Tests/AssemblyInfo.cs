@@ -1,0 +1,2 @@
+// The exporter's tables and GameConfigMgr are process-wide: one test at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
