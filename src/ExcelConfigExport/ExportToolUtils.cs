@@ -41,6 +41,7 @@ namespace ExcelConfigExport
         {
             LoadFileInfo();
             LoadRefFile();
+            HttpUtils.Load();
         }
         static void LoadFileInfo()
         {
@@ -189,6 +190,7 @@ namespace ExcelConfigExport
 
         static void SaveInterinalFile()
         {
+            HttpUtils.Save();
         }
 
         public static HashSet<string> GetChangeRefDesc()

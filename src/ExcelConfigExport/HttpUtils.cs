@@ -26,7 +26,7 @@ namespace ExcelConfigExport
             }
             Console.WriteLine("正在加载internalId 缓存................................");
             string json = File.ReadAllText(FileName);
-            var jsonInfo = JsonConfig.parse<Dictionary<string, Dictionary<string, int>>>(json);
+            var jsonInfo = JsonSerializer.Deserialize<Dictionary<string, Dictionary<string, int>>>(json);
             _internalIdMap = jsonInfo;
             Console.WriteLine("加载internalId 缓存完毕................................");
         }

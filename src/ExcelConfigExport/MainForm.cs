@@ -228,6 +228,8 @@ namespace ExcelConfigExport
             }
 
             ExportMgr();
+            if (XExportXmlCfg.IsBin)
+                new ExcelExport.ExportMgr().Hanlde();
             ExportToolUtils.Save(ret1);
         }
 

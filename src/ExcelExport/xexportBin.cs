@@ -323,11 +323,11 @@ class XExportToBin
                     }
                 }
             }
-            if (item.Contains("["))
+            if (isType && item.Contains("["))
             {
                 item = "string";
             }
-            if (item.Equals("FName"))
+            if (isType && (item.Equals("FName") || item.Equals("json") || item.Equals("array")))
                 item = "string";
             list.AddRange(Parse.ParseString(item));
         }

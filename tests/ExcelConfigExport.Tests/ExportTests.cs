@@ -44,12 +44,11 @@ public class ExportTests
         using var w = new Workspace();
         Fixtures.All(w);
         w.Run();
-        var code = w.Compile("Output/Server/Src");
-        code.GetType("DescHelper").GetMethod("RegisterAll").Invoke(null, null);
-        Welritra.GameConfigMgr.Instance.SetFilePath(w.PathOf("Output/Server/Config") + "/");
-        Welritra.GameConfigMgr.Instance.ReadAllConfig();
+        var (code, config) = w.LoadServer("Output/Server/Src");
+        config.SetFilePath(w.PathOf("Output/Server/Config") + "/");
+        config.ReadAllConfig();
 
-        dynamic items = code.GetType("ItemDescMgr").GetField("Instance").GetValue(null);
+        dynamic items = Workspace.Mgr(code, "ItemDesc");
         Assert.Equal(0, items.GetErrorCount());
         Assert.Equal(3, items.GetList().Count);
         dynamic gold = items.Get(1001);
@@ -61,10 +60,10 @@ public class ExportTests
         Assert.Empty((int[])items.Get(1002).items);
         Assert.Equal(2, items.GetGroup(1).Count);
         Assert.Equal(1003, items.GetGroup(2)[0].id);
-        dynamic shops = code.GetType("ShopDescMgr").GetField("Instance").GetValue(null);
+        dynamic shops = Workspace.Mgr(code, "ShopDesc");
         Assert.Equal(1003, shops.Get(2).itemId);
         Assert.Equal(200u, shops.Get(2).price);
-        dynamic pays = code.GetType("PayDiamondDescMgr").GetField("Instance").GetValue(null);
+        dynamic pays = Workspace.Mgr(code, "PayDiamondDesc");
         Assert.Equal(2, pays.Get(2).shop);
     }
 

@@ -41,8 +41,9 @@ public static class Fixtures
 
     public static void PayDiamond(Workspace w) => w.Book("Excel/PayDiamond.xlsx", ("Pay", new[]
     {
-        R("id", "keyName", "money", "diamond", "shop"), R("int_key", "string", "int", "int", "ShopDesc.id"), R("CS", "CS", "CS", "CS", "S"),
-        R("编号", "键名", "金额", "钻石", "商店"), R(1, "Pay6", 6, 60, 1), R(2, null, 30, 300, 2),
+        R("id", "keyName", "money", "diamond", "shop", "extra"), R("int_key", "string", "int", "int", "ShopDesc.id", "json"),
+        R("CS", "CS", "CS", "CS", "S", "S"), R("编号", "键名", "金额", "钻石", "商店", "附加"),
+        R(1, "Pay6", 6, 60, 1, "{\"a\":1}"), R(2, null, 30, 300, 2, null),
     }));
 
     public static void Shop(Workspace w, string itemType = "ItemDesc.id") => w.Book("Excel/Shop/Shop.xlsx", ("Shop", new[]

@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.Reflection;
+using System.Runtime.Loader;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using NPOI.XSSF.UserModel;
@@ -87,19 +88,45 @@ public sealed class Workspace : IDisposable
     }
 
     /// <summary>
-    /// Compiles the .cs files of a generated Src folder together with Welritra and loads them.
+    /// Compiles the .cs files of a generated Src folder with a fresh copy of Welritra, registers
+    /// them (DescHelper.RegisterAll) with a GameConfigMgr started in this working folder, and gives
+    /// the code and that GameConfigMgr.
     /// </summary>
-    public Assembly Compile(string srcFolder)
+    public (Assembly Code, dynamic Config) LoadServer(string srcFolder)
     {
         var trees = Directory.GetFiles(PathOf(srcFolder), "*.cs").Select(f => CSharpSyntaxTree.ParseText(File.ReadAllText(f), path: f));
         var references = ((string)AppContext.GetData("TRUSTED_PLATFORM_ASSEMBLIES")).Split(Path.PathSeparator)
             .Where(p => !p.EndsWith("ExcelConfigExport.dll")).Select(p => MetadataReference.CreateFromFile(p));
-        var compilation = CSharpCompilation.Create("Generated" + Guid.NewGuid().ToString("N"), trees, references,
+        var compilation = CSharpCompilation.Create("Generated", trees, references,
             new CSharpCompilationOptions(OutputKind.DynamicallyLinkedLibrary));
         using var image = new MemoryStream();
         var result = compilation.Emit(image);
         Assert.True(result.Success, string.Join("\n", result.Diagnostics.Where(d => d.Severity == DiagnosticSeverity.Error)));
-        return Assembly.Load(image.ToArray());
+        image.Position = 0;
+        var context = new ServerContext();
+        Assembly code = context.LoadFromStream(image);
+        string cwd = Environment.CurrentDirectory;
+        Environment.CurrentDirectory = Dir;
+        try
+        {
+            code.GetType("DescHelper").GetMethod("RegisterAll").Invoke(null, null);
+        }
+        finally
+        {
+            Environment.CurrentDirectory = cwd;
+        }
+
+        Type config = context.LoadFromAssemblyName(new AssemblyName("Welritra")).GetType("Welritra.GameConfigMgr");
+        return (code, config.GetProperty("Instance", BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy).GetValue(null));
+    }
+
+    public static dynamic Mgr(Assembly code, string table) => code.GetType(table + "Mgr").GetField("Instance").GetValue(null);
+
+    // gives the generated code its own Welritra, so each load has its own GameConfigMgr
+    sealed class ServerContext : AssemblyLoadContext
+    {
+        protected override Assembly Load(AssemblyName name) =>
+            name.Name == "Welritra" ? LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, "Welritra.dll")) : null;
     }
 
     public void Dispose()
