@@ -41,6 +41,7 @@ namespace ExcelConfigExport
         {
             LoadFileInfo();
             LoadRefFile();
+            LoadGroupFile();
             HttpUtils.Load();
         }
         static void LoadFileInfo()
@@ -185,6 +186,7 @@ namespace ExcelConfigExport
                 return;
             SaveFileInfo();
             SaveRefFile();
+            SaveGroupFile();
         }
 
 
