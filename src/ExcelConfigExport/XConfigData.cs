@@ -1,6 +1,5 @@
 /*
- * One table's header: the columns that InitHead reads from the four header rows, and the manager
- * kind they call for. The static writers produce the per-side files that cover every table:
+ * One table's header: the columns that InitHead reads from the four header rows. The static writers produce the per-side files that cover every table:
  * DescHelper.cs, EnumDescConst.cs, ItemId.cs and PayDiamondId.cs.
  */
 using System.Collections.Generic;

@@ -316,6 +316,13 @@ namespace ExcelConfigExport
             return define.Substring(0, define.LastIndexOf(' '));
         }
 
+        // the C# type of one cell's value: the field's type, or its element's for name[size][index]
+        static string ValueType(XColumnInfo c, bool isClient)
+        {
+            string type = FieldType(c, isClient);
+            return c.IsArray ? type.Substring(0, type.Length - 2) : type;
+        }
+
         // an expression that turns the text expression s into a value of the C# type
         static string ParseExpr(string type, string s)
         {
@@ -371,7 +378,7 @@ namespace ExcelConfigExport
             {
                 string define = c.GetVarDefineStr(ECodeLanguageType.Language_CS, isClient);
                 if (c.IsArray)
-                    define += string.Format(" = new {0}[{1}]", FieldType(c, isClient).TrimEnd('[', ']'), c.ArraySize);
+                    define += string.Format(" = new {0}[{1}]", ValueType(c, isClient), c.ArraySize);
                 sb.AppendFormat("    public {0}; // {1}", define, c.ColDesc).AppendLine();
                 if (c.IsArray)
                     sb.AppendFormat("    public {0} = {1};", c.GetVarCountStr(ECodeLanguageType.Language_CS), c.ArraySize).AppendLine();
@@ -426,9 +433,7 @@ namespace ExcelConfigExport
             for (int i = 0; i < columns.Count; i++)
             {
                 XColumnInfo c = columns[i];
-                string type = FieldType(c, isClient);
-                string target = c.IsArray ? c.VarName : c.DefName;
-                sb.AppendFormat("                d.{0} = {1};", target, ParseExpr(c.IsArray ? type.Substring(0, type.Length - 2) : type, "f[" + i + "]")).AppendLine();
+                sb.AppendFormat("                d.{0} = {1};", c.VarName, ParseExpr(ValueType(c, isClient), "f[" + i + "]")).AppendLine();
             }
 
             sb.AppendLine("                Add(d);\n            }\n            catch (Exception)\n            {\n                m_ErrorCount++;\n            }\n        }");
@@ -439,9 +444,7 @@ namespace ExcelConfigExport
             sb.AppendFormat("            {0} d = new {0}();", clazz).AppendLine();
             foreach (XColumnInfo c in columns)
             {
-                string type = FieldType(c, isClient);
-                string target = c.IsArray ? c.VarName : c.DefName;
-                sb.AppendFormat("            d.{0} = {1};", target, BinExpr(c.IsArray ? type.Substring(0, type.Length - 2) : type, c.ConfigName)).AppendLine();
+                sb.AppendFormat("            d.{0} = {1};", c.VarName, BinExpr(ValueType(c, isClient), c.ConfigName)).AppendLine();
             }
 
             sb.AppendLine("            Add(d);\n        }\n        return true;\n    }");
