@@ -73,13 +73,13 @@ namespace ExcelConfigExport
                     continue;
 
                 ICell typeCell = typeRow.GetCell(i);
-                ICell desCell = desRow.GetCell(i);
+                ICell desCell = desRow?.GetCell(i);
                 XExcelColInfo info = new XExcelColInfo
                 {
                     colName = (cell).ToString(),
                     colIndex = i,
                     colShareType = share,
-                    colType = (typeCell).ToString(),
+                    colType = typeCell != null ? (typeCell).ToString() : "",
                     desc = desCell != null ? (desCell).ToString() : "",
                 };
 
@@ -133,7 +133,9 @@ namespace ExcelConfigExport
             Dictionary<string, int> map = new Dictionary<string, int>();
             for (int i = 0; i < m_nRowNum; i++)
             {
-                ICell cell = m_worksheet.GetRow(i).GetCell(colIndex);
+                ICell cell = m_worksheet.GetRow(i)?.GetCell(colIndex);
+                if (cell == null)
+                    continue;
                 map.TryAdd(cell.ToString(), i);
                 Log(ELogType.DEBUG, "CreatIndexes {0} {1}", colkey, cell.ToString());
             }
@@ -153,7 +155,7 @@ namespace ExcelConfigExport
             IRow headerRow = m_worksheet.GetRow(0); //名字
             IRow clientRow = m_worksheet.GetRow(2); //客户端服务端支持
             IRow typeRow = m_worksheet.GetRow(1); //类型
-            IRow desRow = m_worksheet.GetRow(3); //列描述
+            IRow desRow = m_worksheet.GetRow(3) ?? m_worksheet.CreateRow(3); //列描述
             var cell = headerRow.CreateCell(m_nColNum++);
             cell.SetCellValue(info.colName);
             var cell1 = clientRow.CreateCell(cell.ColumnIndex);
@@ -203,6 +205,8 @@ namespace ExcelConfigExport
                 for (var i = 4; i < m_nRowNum; i++)
                 {
                     IRow row = m_worksheet.GetRow(i);
+                    if (row?.GetCell(colIndex) == null)
+                        continue;
                     string key = (row.GetCell(colIndex)).ToString();
                     ICell cell = row.GetCell(self.colIndex);
 
@@ -221,12 +225,13 @@ namespace ExcelConfigExport
                     if( cell != null && otherCell != null)
                     {
                         bool isWarn = false;
-                        cell.SetCellType(otherCell.CellType);
-                        if (otherCell.CellType == CellType.Numeric || otherCell.CellType == CellType.Formula)
+                        CellType otherType = otherCell.CellType == CellType.Formula ? otherCell.CachedFormulaResultType : otherCell.CellType;
+                        cell.SetCellType(otherType);
+                        if (otherType == CellType.Numeric)
                         {
                             cell.SetCellValue(otherCell.NumericCellValue);
                         }
-                        else if (otherCell.CellType == CellType.String)
+                        else if (otherType == CellType.String)
                         {
                             cell.SetCellValue(otherCell.StringCellValue);
                         }
@@ -260,6 +265,7 @@ namespace ExcelConfigExport
                 wb = new XSSFWorkbook(m_fs);
             else if (sFilePath.IndexOf(".xls") > 0) // 2003版本
                 wb = new HSSFWorkbook(m_fs);
+            m_fs.Close();
 
             if (wb == null)
             {

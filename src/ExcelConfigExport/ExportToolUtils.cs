@@ -221,7 +221,8 @@ namespace ExcelConfigExport
                 return;
             foreach (var file in refDesc)
             {
-                tables.Add(file);
+                if (!tables.Add(file))
+                    continue;
                 var refTables = GetRefDesc(file);
                 LoadChangeRefDesc(tables, refTables);
             }

@@ -54,6 +54,9 @@ public static class XExcelConfigLoader
             {
                 string filepath = XExportXmlCfg.GetRelativePath(one);
                 Log(ELogType.DEBUG,"载入文件, 文件名:{0}",filepath);
+                if (workbook != null)
+                    workbook.Close();
+                workbook = null;
                 var fileInfo = System.IO.File.Open(filepath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
                 // ".xlsx" is tested first because ".xls" is a substring of it: "a.xlsx" would
                 // match both tests. Because the test is > 0, an extension at index 0 does not
@@ -62,6 +65,7 @@ public static class XExcelConfigLoader
                     workbook =new NPOI.XSSF.UserModel.XSSFWorkbook(fileInfo); //XSSFWorkbook 适用XLSX格式，HSSFWorkbook 适用XLS格式
                 else if(filepath.IndexOf(".xls") > 0)
                     workbook =new NPOI.HSSF.UserModel.HSSFWorkbook(fileInfo); //XSSFWorkbook 适用XLSX格式，HSSFWorkbook 适用XLS格式
+                fileInfo.Close();
 
                 if (null == workbook)
                 {
@@ -140,11 +144,15 @@ public static class XExcelConfigLoader
             {
                 string filepath = XExportXmlCfg.GetRelativePath(one);
                 Log(ELogType.DEBUG,"载入文件, 文件名:{0}", filepath);
+                if (workbook != null)
+                    workbook.Close();
+                workbook = null;
                 var fileInfo = System.IO.File.Open(filepath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
                 if (filepath.IndexOf(".xlsx") > 0)
                     workbook =new NPOI.XSSF.UserModel.XSSFWorkbook(fileInfo); //XSSFWorkbook 适用XLSX格式，HSSFWorkbook 适用XLS格式
                 else if(filepath.IndexOf(".xls") > 0)
                     workbook =new NPOI.HSSF.UserModel.HSSFWorkbook(fileInfo); //XSSFWorkbook 适用XLSX格式，HSSFWorkbook 适用XLS格式
+                fileInfo.Close();
 
                 if (null == workbook)
                 {
@@ -215,7 +223,7 @@ public static class XExcelConfigLoader
         }
         catch (Exception ex)
         {
-            Log(ELogType.ERROR,"source {0} stacktrace {1}",ex.Source,ex.StackTrace);
+            Log(ELogType.ERROR,"Message: {0} source {1} stacktrace {2}",ex.Message,ex.Source,ex.StackTrace);
             m_workbook = null;
         }
     }

@@ -533,7 +533,7 @@ namespace ExcelConfigExport
             catch (Exception ex)
             {
                 TraceLog.Log(ELogType.ERROR,"ExportEnumDesc Error:{0}",ex.ToString());
-                return true;
+                return false;
             }
         }
 

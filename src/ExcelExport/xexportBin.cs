@@ -168,7 +168,7 @@ static class Parse
         string r = Encoding.UTF8.GetString(data);
         return r;
     }
-    public static string[] ParseByteLine(byte[] line, string[] Titles, string[] Types)
+    public static string[] ParseByteLine(byte[] line, string[] Titles, string[] Types, byte[] stringBlock)
     {
         string[] res = new string[Titles.Length];
         int skipOffset = 0;
@@ -183,15 +183,15 @@ static class Parse
                 case "uint_key":
                 case "int_group":
                     {
-                        res[dkIndex] = Convert.ToString(line.Skip(skipOffset).Take(32).ToArray().FromBinaryToInt(0));
-                        skipOffset += 32;
+                        res[dkIndex] = Convert.ToString(line.Skip(skipOffset).Take(4).ToArray().FromBinaryToInt(0));
+                        skipOffset += 4;
                         dkIndex += 1;
                     }
                     break;
                 case "long":
                     {
-                        res[dkIndex] = Convert.ToString(line.Skip(skipOffset).Take(64).ToArray().FromBinaryToLong(0));
-                        skipOffset += 64;
+                        res[dkIndex] = Convert.ToString(line.Skip(skipOffset).Take(8).ToArray().FromBinaryToLong(0));
+                        skipOffset += 8;
                         dkIndex += 1;
                     }
                     break;
@@ -199,11 +199,12 @@ static class Parse
                     {
                         string cc = Types[dkIndex];
                         string cn = Titles[dkIndex];
-                        int sLen = line.Skip(skipOffset).Take(32).ToArray().FromBinaryToInt(0);
+                        int sLen = line.Skip(skipOffset).Take(4).ToArray().FromBinaryToInt(0);
+                        int sPos = line.Skip(skipOffset + 4).Take(4).ToArray().FromBinaryToInt(0);
 
-                        res[dkIndex] = UnParseString(line.Skip(skipOffset).Take(sLen).ToArray());
-                        skipOffset += sLen;
-                        skipOffset += 32;
+                        res[dkIndex] = UnParseString(stringBlock.Skip(sPos).Take(sLen).ToArray());
+                        skipOffset += 4;
+                        skipOffset += 4;
                         dkIndex += 1;
                     }
                     break;
@@ -211,11 +212,12 @@ static class Parse
                     {
                         string cc = Types[dkIndex];
                         string cn = Titles[dkIndex];
-                        int sLen = line.Skip(skipOffset).Take(32).ToArray().FromBinaryToInt(0);
+                        int sLen = line.Skip(skipOffset).Take(4).ToArray().FromBinaryToInt(0);
+                        int sPos = line.Skip(skipOffset + 4).Take(4).ToArray().FromBinaryToInt(0);
 
-                        res[dkIndex] = UnParseString(line.Skip(skipOffset).Take(sLen).ToArray());
-                        skipOffset += sLen;
-                        skipOffset += 32;
+                        res[dkIndex] = UnParseString(stringBlock.Skip(sPos).Take(sLen).ToArray());
+                        skipOffset += 4;
+                        skipOffset += 4;
                         dkIndex += 1;
                     }
                     break;
@@ -223,11 +225,12 @@ static class Parse
                     {
                         string cc = Types[dkIndex];
                         string cn = Titles[dkIndex];
-                        int sLen = line.Skip(skipOffset).Take(32).ToArray().FromBinaryToInt(0);
+                        int sLen = line.Skip(skipOffset).Take(4).ToArray().FromBinaryToInt(0);
+                        int sPos = line.Skip(skipOffset + 4).Take(4).ToArray().FromBinaryToInt(0);
 
-                        res[dkIndex] = UnParseString(line.Skip(skipOffset).Take(sLen).ToArray());
-                        skipOffset += sLen;
-                        skipOffset += 32;
+                        res[dkIndex] = UnParseString(stringBlock.Skip(sPos).Take(sLen).ToArray());
+                        skipOffset += 4;
+                        skipOffset += 4;
                         dkIndex += 1;
                     }
                     break;
@@ -235,11 +238,12 @@ static class Parse
                     {
                         string cc = Types[dkIndex];
                         string cn = Titles[dkIndex];
-                        int sLen = line.Skip(skipOffset).Take(32).ToArray().FromBinaryToInt(0);
+                        int sLen = line.Skip(skipOffset).Take(4).ToArray().FromBinaryToInt(0);
+                        int sPos = line.Skip(skipOffset + 4).Take(4).ToArray().FromBinaryToInt(0);
 
-                        res[dkIndex] = UnParseString(line.Skip(skipOffset).Take(sLen).ToArray());
-                        skipOffset += sLen;
-                        skipOffset += 32;
+                        res[dkIndex] = UnParseString(stringBlock.Skip(sPos).Take(sLen).ToArray());
+                        skipOffset += 4;
+                        skipOffset += 4;
                         dkIndex += 1;
                     }
                     break;
@@ -504,12 +508,12 @@ class XExportToBin
                         break;
                     case ("uint"):
                         {
-                            templist.AddRange(Parse.IntToBinaryBits(Convert.ToInt32(content)));
+                            templist.AddRange(Parse.IntToBinaryBits((int)Convert.ToUInt32(content)));
                         }
                         break;
                     case ("uint_key"):
                         {
-                            templist.AddRange(Parse.IntToBinaryBits(Convert.ToInt32(content)));
+                            templist.AddRange(Parse.IntToBinaryBits((int)Convert.ToUInt32(content)));
                         }
                         break;
                     case ("int_group"):
@@ -737,6 +741,7 @@ class XExportToBin
         catch (Exception e)
         {
             Log(ExcelConfigExport.ELogType.ERROR, "导出 bin 配置文件失败, 文件名:{0}, 错误:{1}", m_destFullPath, e.ToString());
+            m_fstream?.Close();
             return false;
         }
     }

@@ -44,7 +44,7 @@ namespace Welritra
         {
             hexString = hexString.Replace( " ", "" );
             if ( ( hexString.Length % 2 ) != 0 )
-                hexString += " ";
+                hexString += "0";
             Byte[] returnBytes = new Byte[hexString.Length / 2];
             for ( int i = 0; i < returnBytes.Length; i++ )
                 returnBytes[i] = Convert.ToByte( hexString.Substring( i * 2, 2 ), 16 );

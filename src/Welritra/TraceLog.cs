@@ -276,7 +276,7 @@ namespace Welritra
         {
             if (s_logger != null)
             {
-                s_logger.LogByLevel((int)Log.EnumLogLevel.TRACE, strFormat, argvList);
+                s_logger.LogByLevel((int)Log.EnumLogLevel.TRACEDETAIL, strFormat, argvList);
             }
             if (s_battleLogger != null)
             {

@@ -1,6 +1,7 @@
 using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using Welritra;
 
 namespace ExcelConfigExport.Tests;
@@ -42,6 +43,29 @@ public class BinTests
             (ExportToolUtils.FNV1aHashUnsafe("1002"), 1002, "银币", 2, 0L, 0),
             (ExportToolUtils.FNV1aHashUnsafe("1003"), 1003, "宝石", 2, 7L, 2),
         }, rows);
+    }
+
+    [Fact]
+    public void ByteLinesParseBackToTheirCells()
+    {
+        string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".bin");
+        string[] titles = { "InternalId", "score", "name", "keyName", "id" };
+        Assert.True(new ExcelExport.XExportToBin(path, titles, new[] { "int", "long", "string", "string", "int" },
+            new[] { "5000000000\t金币\tGold\t1001" }, new List<int> { 7 }).ExoprtTxtToBin());
+        byte[] file = File.ReadAllBytes(path);
+        File.Delete(path);
+        int pos = 0;
+        string[] Header()
+        {
+            int length = BitConverter.ToInt32(file, pos);
+            pos += 4 + length;
+            return Encoding.UTF8.GetString(file, pos - length, length).Split("*$*");
+        }
+        Assert.Equal(titles, Header());
+        string[] types = Header();
+        int lineLength = BitConverter.ToInt32(file, pos), body = pos + 8;
+        string[] line = ExcelExport.Parse.ParseByteLine(file[body..(body + lineLength)], titles, types, file[(body + lineLength)..]);
+        Assert.Equal(new[] { "7", "5000000000", "金币", "Gold", "1001" }, line);
     }
 
     [Fact]

@@ -10,13 +10,19 @@ public class ChangeTests
 {
     static readonly string[] Tables = { "ItemDesc", "PayDiamondDesc", "ShopDesc", "EnumDesc", "UnlockSystemDesc", "CommParamDesc" };
 
-    static Workspace ChangeWorkspace()
+    static Workspace ChangeBooks()
     {
         var w = new Workspace();
         Directory.CreateDirectory(w.PathOf("C:"));
         All(w);
         foreach (string table in new[] { "UnlockSystem", "CommParam" })
             w.Book($"Excel/{table}.xlsx", (table, new[] { R("id", "value"), R("int_key", "int"), R("S", "S"), R("编号", "值"), R(1, 10) }));
+        return w;
+    }
+
+    static Workspace ChangeWorkspace()
+    {
+        var w = ChangeBooks();
         w.Run("export", "tw", "change");
         return w;
     }
@@ -80,5 +86,16 @@ public class ChangeTests
             Assert.Equal(before[$"Output/Server/Config/{table}.txt"], after[$"Output/Server/Config/{table}.txt"]);
         Assert.NotEqual(before["Output/Server/Config/CommParamDesc.txt"], after["Output/Server/Config/CommParamDesc.txt"]);
         AssertRegistersEveryTable(w);
+    }
+
+    [Fact]
+    public void ReferenceLoopStopsTheChangeExport()
+    {
+        using var w = ChangeBooks();
+        w.Book("Excel/Bag.xlsx", ("Bag", new[] { R("id", "shop"), R("int_key", "ShopDesc.id"), R("S", "S"), R("编号", "商店"), R(1, 1) }));
+        Shop(w, "BagDesc.id");
+        string output = w.Run(out int exitCode, "export", "tw", "change");
+        Assert.Contains("配置表存在循环引用", output);
+        Assert.NotEqual(0, exitCode);
     }
 }

@@ -125,7 +125,7 @@ public class ExportTests
     }
 
     [Fact]
-    public void ReferenceLoopStopsTheExport()
+    public void ReferenceLoopOrMissingEnumsStopTheExport()
     {
         using var w = new Workspace();
         Fixtures.All(w);
@@ -138,5 +138,12 @@ public class ExportTests
         Assert.Contains("配置表存在循环引用", output);
         Assert.NotEqual(0, exitCode);
         Assert.False(w.Exists("Output/Server/Config/ItemDesc.txt"));
+
+        Fixtures.Shop(w);
+        File.Delete(w.PathOf("Excel/EnumDesc.xlsx"));
+        output = w.Run(out exitCode);
+        Assert.Contains("枚举定义失败", output);
+        Assert.NotEqual(0, exitCode);
+        Assert.False(w.Exists("Output/Server/Config/ShopDesc.txt"));
     }
 }

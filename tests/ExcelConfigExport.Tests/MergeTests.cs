@@ -32,6 +32,8 @@ public class MergeTests
         var rows = new Dictionary<string, Dictionary<string, string>>();
         for (int r = 4; r <= sheet.LastRowNum; r++)
         {
+            if (sheet.GetRow(r) == null)
+                continue;
             var cells = names.ToDictionary(n => n.Value, n => sheet.GetRow(r).GetCell(n.Key)?.ToString() ?? "");
             rows[cells["keyword"]] = cells;
         }
@@ -65,6 +67,26 @@ public class MergeTests
         Assert.Equal("Bye", rows["k2"]["en"]);
         Assert.Equal("Yes", rows["k3"]["en"]);
         Assert.Equal("こんにちは", rows["k1"]["ja"]);
+    }
+
+    [Fact]
+    public void BlankRowsAreSkippedAndFormulasGiveTheirValue()
+    {
+        using var w = new Workspace();
+        w.Book("Excel/Src.xlsx", ("Lang", new[]
+        {
+            R("keyword", "en"), R("string", "string"), R("CS", "CS"), R("键", "英"),
+            R("k1", "=\"Hel\"&\"lo\""), null, R(null, "Orphan"), R("k2", "=1+1"),
+        }));
+        w.Book("Excel/Dst.xlsx", ("Lang", new[]
+        {
+            R("keyword", "en"), R("string", "string"), R("CS", "CS"), R("键", "英"),
+            R("k2", null), null, R(null, "n"), R("k1", "Hi"),
+        }));
+        Config(w, 0, "\"en\"");
+        w.Run("MergeLanguageDesc");
+        var rows = Result(w);
+        Assert.Equal(("Hello", "2", "n"), (rows["k1"]["en"], rows["k2"]["en"], rows[""]["en"]));
     }
 
     [Fact]

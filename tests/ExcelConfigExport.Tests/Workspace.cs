@@ -41,7 +41,8 @@ public sealed class Workspace : IDisposable
     }
 
     /// <summary>
-    /// Writes a workbook: each sheet is a name and its rows; a cell is a string, a number or null.
+    /// Writes a workbook: each sheet is a name and its rows; a row may be null (left out), a cell is
+    /// a string ("=..." a formula), a number or null.
     /// </summary>
     public void Book(string relative, params (string Name, object[][] Rows)[] sheets)
     {
@@ -53,10 +54,14 @@ public sealed class Workspace : IDisposable
             var sheet = book.CreateSheet(name);
             for (int r = 0; r < rows.Length; r++)
             {
+                if (rows[r] == null)
+                    continue;
                 var row = sheet.CreateRow(r);
                 for (int c = 0; c < rows[r].Length; c++)
                 {
-                    if (rows[r][c] is string s)
+                    if (rows[r][c] is string f && f.StartsWith('='))
+                        row.CreateCell(c).SetCellFormula(f.Substring(1));
+                    else if (rows[r][c] is string s)
                         row.CreateCell(c).SetCellValue(s);
                     else if (rows[r][c] != null)
                         row.CreateCell(c).SetCellValue(Convert.ToDouble(rows[r][c]));
@@ -64,6 +69,7 @@ public sealed class Workspace : IDisposable
             }
         }
 
+        XSSFFormulaEvaluator.EvaluateAllFormulaCells(book);
         using var stream = File.Create(path);
         book.Write(stream);
     }

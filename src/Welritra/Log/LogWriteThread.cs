@@ -240,18 +240,27 @@ namespace Welritra.Log
             // File.Create is disposed at once, only to make sure the file exists. The real stream
             // is opened in append mode with read sharing, so other processes can read the log
             // while it is being written.
-            if (!File.Exists(fileCache.FilePathName))
+            try
             {
-                using (File.Create(fileCache.FilePathName))
+                if (!File.Exists(fileCache.FilePathName))
                 {
-                    //确保文件关闭
+                    using (File.Create(fileCache.FilePathName))
+                    {
+                        //确保文件关闭
+                    }
                 }
+
+                //打开文件
+                FileStream fs = new FileStream(fileCache.FilePathName, FileMode.Append, FileAccess.Write, FileShare.Read);
+
+                fileCache.Writer = new StreamWriter(fs);
             }
-
-            //打开文件
-            FileStream fs = new FileStream(fileCache.FilePathName, FileMode.Append, FileAccess.Write, FileShare.Read);
-
-            fileCache.Writer = new StreamWriter(fs);
+            catch (System.Exception)
+            {
+                //通过设置为永久失败，避免反复打开
+                fileCache.OpenFailed = true;
+                return;
+            }
 
             //查看已经写入了文件的大小
             FileInfo fileInfo = new FileInfo(fileCache.FilePathName);
