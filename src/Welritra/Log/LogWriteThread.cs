@@ -254,18 +254,16 @@ namespace Welritra.Log
                 FileStream fs = new FileStream(fileCache.FilePathName, FileMode.Append, FileAccess.Write, FileShare.Read);
 
                 fileCache.Writer = new StreamWriter(fs);
+
+                //查看已经写入了文件的大小
+                FileInfo fileInfo = new FileInfo(fileCache.FilePathName);
+                // Taking the length from disk makes rollover count the text left by earlier runs.
+                fileCache.FileLength = fileInfo.Length;
             }
             catch (System.Exception)
             {
-                //通过设置为永久失败，避免反复打开
-                fileCache.OpenFailed = true;
-                return;
+                // A file that can't be created or opened leaves Writer null, and is marked failed below.
             }
-
-            //查看已经写入了文件的大小
-            FileInfo fileInfo = new FileInfo(fileCache.FilePathName);
-            // Taking the length from disk makes rollover count the text left by earlier runs.
-            fileCache.FileLength = fileInfo.Length;
 
             //通过设置为永久失败，避免反复打开
             if (fileCache.Writer == null)
