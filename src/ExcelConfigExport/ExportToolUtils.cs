@@ -181,7 +181,7 @@ namespace ExcelConfigExport
 
         public static void Save(bool allSave)
         {
-            SaveInterinalFile();
+            SaveInternalFile();
             if (!allSave)
                 return;
             SaveFileInfo();
@@ -190,7 +190,7 @@ namespace ExcelConfigExport
         }
 
 
-        static void SaveInterinalFile()
+        static void SaveInternalFile()
         {
             HttpUtils.Save();
         }

@@ -229,7 +229,7 @@ namespace ExcelConfigExport
 
             ExportMgr();
             if (XExportXmlCfg.IsBin)
-                new ExcelExport.ExportMgr().Hanlde();
+                new ExcelExport.ExportMgr().Handle();
             ExportToolUtils.Save(ret1);
         }
 
@@ -240,7 +240,7 @@ namespace ExcelConfigExport
             {
                 XConfigData.WriteRegisterMgr(EConfigShareFlag.Client, XExportXmlCfg.CliSrcPath + "/DescHelper.cs",
                     clientHash);
-                XConfigData.WriteEnumCost(EConfigShareFlag.Client, XExportXmlCfg.CliSrcPath + "/EnumDescConst.cs");
+                XConfigData.WriteEnumConst(EConfigShareFlag.Client, XExportXmlCfg.CliSrcPath + "/EnumDescConst.cs");
                 if (OSUtils.IsWindows() && ExportToolUtils.IsChangeFile("ItemDesc"))
                     XConfigData.WriteItemIdKey(EConfigShareFlag.Client, XExportXmlCfg.CliSrcPath + "/ItemId.cs");
                 if (OSUtils.IsWindows() && ExportToolUtils.IsChangeFile("PayDiamondDesc"))
@@ -258,7 +258,7 @@ namespace ExcelConfigExport
             {
                 XConfigData.WriteRegisterMgr(EConfigShareFlag.Server, XExportXmlCfg.SvrSrcPath + "/DescHelper.cs",
                     serverHash);
-                XConfigData.WriteEnumCost(EConfigShareFlag.Server, XExportXmlCfg.SvrSrcPath + "/EnumDescConst.cs");
+                XConfigData.WriteEnumConst(EConfigShareFlag.Server, XExportXmlCfg.SvrSrcPath + "/EnumDescConst.cs");
                 if (OSUtils.IsWindows() && ExportToolUtils.IsChangeFile("ItemDesc"))
                     XConfigData.WriteItemIdKey(EConfigShareFlag.Server, XExportXmlCfg.SvrSrcPath + "/ItemId.cs");
                 if (OSUtils.IsWindows() && ExportToolUtils.IsChangeFile("PayDiamondDesc"))

@@ -123,7 +123,7 @@ namespace ExcelConfigExport
             WriteText(path, sb);
         }
 
-        public static void WriteEnumCost(EConfigShareFlag side, string path)
+        public static void WriteEnumConst(EConfigShareFlag side, string path)
         {
             StringBuilder sb = new StringBuilder();
             foreach (var group in XExportXmlCfg.EnumGroup)

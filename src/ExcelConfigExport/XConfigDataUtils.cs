@@ -48,7 +48,7 @@ namespace ExcelConfigExport
         /// <summary>
         /// Resolves a header type token. For example, "int_key" splits into "int" and "key", which
         /// sets isKey and returns the "int" entry. A token with a dot, such as "Item.id", is first
-        /// replaced by the type that GetRallyTitleType reports, with refKey keeping the original
+        /// replaced by the type that GetRealTitleType reports, with refKey keeping the original
         /// text. If no table entry matches, an enum name gives the "int" type and an enum array
         /// gives "int[]". Anything else, or a null cell, gives null.
         /// </summary>
@@ -66,7 +66,7 @@ namespace ExcelConfigExport
 
             if (str.Contains("."))//引用类型  跨表  // . 是跨Excel，先检查一个sheet里面有无xx表，有就返回类型，
             {
-                string type = XExportXmlCfg.GetRallyTitleType(str);
+                string type = XExportXmlCfg.GetRealTitleType(str);
                 // An unresolvable cross-table reference stops here, and dataTypeString stays
                 // empty.
                 if (string.IsNullOrEmpty(type))

@@ -406,7 +406,7 @@ namespace ExcelConfigExport
         /// <summary>
         /// 修正数组名 NpcList[] -> NpcList
         /// </summary>
-        public static string GetRallyTitleType(string refKey)
+        public static string GetRealTitleType(string refKey)
         {
             if (refKey.IndexOf(".", StringComparison.Ordinal) > 0)
             {
@@ -442,20 +442,20 @@ namespace ExcelConfigExport
         /// 是否是枚举字段 
         /// </summary>
         /// <param name="name">truename may array like A[] or B</param>
-        /// <param name="rallyName">real name A or B</param>
+        /// <param name="realName">real name A or B</param>
         /// <returns></returns>
-        public static bool IsEnumKey(string name,out string rallyName)
+        public static bool IsEnumKey(string name,out string realName)
         {
             if (name.Contains("["))
             {
-                rallyName = name.Replace("[", "").Replace("]", "");
+                realName = name.Replace("[", "").Replace("]", "");
             }
             else
             {
-                rallyName = name;
+                realName = name;
             }
 
-            return EnumGroup.ContainsKey(rallyName);
+            return EnumGroup.ContainsKey(realName);
         }
         
         /// <summary>

@@ -1,7 +1,7 @@
 /*
  * On construction, collects the .txt files directly inside
  * ExcelConfigExport.XExportXmlCfg.AllCfgPath into m_fileList. Subfolders are not searched.
- * Hanlde writes T.bin beside each T.txt, the rows' internal ids first.
+ * Handle writes T.bin beside each T.txt, the rows' internal ids first.
  */
 using System.Collections.Generic;
 using System.IO;
@@ -20,7 +20,7 @@ namespace ExcelExport
             m_fileList = Directory.GetFiles(m_dataPath, "*.txt");
             //找到所有路径文件
         }
-        public void Hanlde()
+        public void Handle()
         {
             foreach (string fileName in m_fileList)
             {
@@ -33,7 +33,7 @@ namespace ExcelExport
                     : HttpUtils.GetInternalId(tableName, ids);
                 string[] titles = new[] { "InternalId" }.Concat(lines[0].Split('\t')).ToArray();
                 string[] types = new[] { "int" }.Concat(lines[1].Split('\t')).ToArray();
-                new XExportToBin(Path.ChangeExtension(fileName, ".bin"), titles, types, bodys, internalIds).ExoprtTxtToBin();
+                new XExportToBin(Path.ChangeExtension(fileName, ".bin"), titles, types, bodys, internalIds).ExportTxtToBin();
             }
 
         }

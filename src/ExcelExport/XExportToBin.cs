@@ -724,7 +724,7 @@ class XExportToBin
         m_fstream.Write(strBuffer, 0, strBuffer.Length);
     }
 
-    public bool ExoprtTxtToBin()
+    public bool ExportTxtToBin()
     {
         try
         {

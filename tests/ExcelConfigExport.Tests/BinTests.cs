@@ -51,7 +51,7 @@ public class BinTests
         string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".bin");
         string[] titles = { "InternalId", "score", "name", "keyName", "id" };
         Assert.True(new ExcelExport.XExportToBin(path, titles, new[] { "int", "long", "string", "string", "int" },
-            new[] { "5000000000\t金币\tGold\t1001" }, new List<int> { 7 }).ExoprtTxtToBin());
+            new[] { "5000000000\t金币\tGold\t1001" }, new List<int> { 7 }).ExportTxtToBin());
         byte[] file = File.ReadAllBytes(path);
         File.Delete(path);
         int pos = 0;
