@@ -158,12 +158,12 @@ namespace ExcelConfigExport
             IRow desRow = m_worksheet.GetRow(3) ?? m_worksheet.CreateRow(3); //列描述
             var cell = headerRow.CreateCell(m_nColNum++);
             cell.SetCellValue(info.colName);
-            var cell1 = clientRow.CreateCell(cell.ColumnIndex);
-            cell1.SetCellValue(info.colShareType);
-            var cell2 = typeRow.CreateCell(cell.ColumnIndex);
-            cell2.SetCellValue(info.colType);
-            var cell3 = desRow.CreateCell(cell.ColumnIndex);
-            cell3.SetCellValue(info.desc);
+            var shareCell = clientRow.CreateCell(cell.ColumnIndex);
+            shareCell.SetCellValue(info.colShareType);
+            var typeCell = typeRow.CreateCell(cell.ColumnIndex);
+            typeCell.SetCellValue(info.colType);
+            var descCell = desRow.CreateCell(cell.ColumnIndex);
+            descCell.SetCellValue(info.desc);
             XExcelColInfo cc = new XExcelColInfo
             {
                 colName = info.colName,

@@ -20,7 +20,7 @@ namespace ExcelConfigExport
         static long MaxResponseContentBufferSize = 256000;
         static string DefaultUserAgent = "Mozilla/5.0 (Windows NT 6.1; WOW64) AppleWebKit/537.36 (KHTML, like Gecko) Chrome/36.0.1985.143 Safari/537.36";
 
-        static Dictionary<string, List<int>> _internalIdMap2 = new Dictionary<string, List<int>>();
+        static Dictionary<string, List<int>> _internalIdMap = new Dictionary<string, List<int>>();
 
 
         static bool change = false;
@@ -268,13 +268,13 @@ namespace ExcelConfigExport
             if (ids.Count == 0)
                 return results;
 
-            if(_internalIdMap2.TryGetValue(tableName,out List<int> result))
+            if(_internalIdMap.TryGetValue(tableName,out List<int> result))
                 return result;
             foreach (string id in ids)
             {
                 results.Add(ExportToolUtils.FNV1aHashUnsafe(id));
             }
-            _internalIdMap2.Add(tableName,results);
+            _internalIdMap.Add(tableName,results);
             return results;
         }
     }

@@ -137,14 +137,14 @@ namespace ExcelConfigExport
             List<int> cacheId = new List<int>();
             if (isHave)
             {
-                var detailies = _internalIdMap[tableName];
+                var details = _internalIdMap[tableName];
                 foreach (var id in ids)
                 {
-                    if (detailies.TryGetValue(id, out int internalId))
+                    if (details.TryGetValue(id, out int internalId))
                     {
                         cacheId.Add(internalId);
                     }
-                    isHave = isHave && detailies.ContainsKey(id);
+                    isHave = isHave && details.ContainsKey(id);
                 }
             }
             if (isHave)

@@ -71,10 +71,10 @@ namespace ExcelConfigExport
                 One = m_XmlCfg.GetConfig(excelName[0]);
             }
 
-            XExcelConfig exportConfg = XExcelConfigLoader.LoadExcel(One.ClassName, excelName, TraceLog.Log);
-            if (null != exportConfg)
+            XExcelConfig exportConfig = XExcelConfigLoader.LoadExcel(One.ClassName, excelName, TraceLog.Log);
+            if (null != exportConfig)
             {
-                return exportConfg.DoExport(One, true, true);
+                return exportConfig.DoExport(One, true, true);
             }
 
             return false;
@@ -95,18 +95,18 @@ namespace ExcelConfigExport
                 writeLogThread.IsBackground = true;
                 writeLogThread.Start();
 
-                LanguageMergeConfig langageMergeConfig =
+                LanguageMergeConfig languageMergeConfig =
                     JsonConfig.parseFile<LanguageMergeConfig>(XConfigDefine.LANGUAGE_JSON_FILE);
 
-                if (!Directory.Exists(langageMergeConfig.resultFilePath))
+                if (!Directory.Exists(languageMergeConfig.resultFilePath))
                 {
-                    Directory.CreateDirectory(langageMergeConfig.resultFilePath);
+                    Directory.CreateDirectory(languageMergeConfig.resultFilePath);
                 }
 
-                string exportPath = langageMergeConfig.resultFilePath + "/" + langageMergeConfig.resultFile;
+                string exportPath = languageMergeConfig.resultFilePath + "/" + languageMergeConfig.resultFile;
 
-                XExcelConfigLoader.MergeLanguage(langageMergeConfig.srcFile, langageMergeConfig.dstFile, exportPath,
-                    langageMergeConfig.selectLanguages, langageMergeConfig.fillMode, TraceLog.Log);
+                XExcelConfigLoader.MergeLanguage(languageMergeConfig.srcFile, languageMergeConfig.dstFile, exportPath,
+                    languageMergeConfig.selectLanguages, languageMergeConfig.fillMode, TraceLog.Log);
             }
             catch (IOException ex)
             {
@@ -119,9 +119,9 @@ namespace ExcelConfigExport
             TraceLog.Log(ELogType.ERROR, "转换配置文件ClassName :{0} 失败", One.ClassName);
 
             string n = "";
-            foreach (var _ in excelName)
+            foreach (var name in excelName)
             {
-                n = n + _ + " # ";
+                n = n + name + " # ";
             }
 
             Console.WriteLine("******************** 转换配置文件 ExcelName:{0} 失败 ******************************  ", n);

@@ -82,19 +82,19 @@ namespace ExcelConfigExport
             if (str.Contains("_"))
             {
                 //引用类型 同表  2_key
-                string[] tst = str.Split('_');
+                string[] parts = str.Split('_');
                 // A suffix other than key or group sets neither flag but still returns the base
                 // type. A token with two or more underscores skips the table and goes on to the
                 // enum check with its full text.
-                if (tst.Length == 2)
+                if (parts.Length == 2)
                 {
-                    if (tst[1] == "key")
+                    if (parts[1] == "key")
                         isKey = true;
-                    else if (tst[1] == "group")
+                    else if (parts[1] == "group")
                         isGroup = true;
 
-                    if (DataTypeMap.Contains(tst[0]))
-                        return DataTypeMap[tst[0]] as XConfigDataType;
+                    if (DataTypeMap.Contains(parts[0]))
+                        return DataTypeMap[parts[0]] as XConfigDataType;
                 }
             }
             else

@@ -57,15 +57,15 @@ public static class XExcelConfigLoader
                 if (workbook != null)
                     workbook.Close();
                 workbook = null;
-                var fileInfo = System.IO.File.Open(filepath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
+                var stream = System.IO.File.Open(filepath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
                 // ".xlsx" is tested first because ".xls" is a substring of it: "a.xlsx" would
                 // match both tests. Because the test is > 0, an extension at index 0 does not
                 // count.
                 if (filepath.IndexOf(".xlsx") > 0)
-                    workbook =new NPOI.XSSF.UserModel.XSSFWorkbook(fileInfo); //XSSFWorkbook 适用XLSX格式，HSSFWorkbook 适用XLS格式
+                    workbook =new NPOI.XSSF.UserModel.XSSFWorkbook(stream); //XSSFWorkbook 适用XLSX格式，HSSFWorkbook 适用XLS格式
                 else if(filepath.IndexOf(".xls") > 0)
-                    workbook =new NPOI.HSSF.UserModel.HSSFWorkbook(fileInfo); //XSSFWorkbook 适用XLSX格式，HSSFWorkbook 适用XLS格式
-                fileInfo.Close();
+                    workbook =new NPOI.HSSF.UserModel.HSSFWorkbook(stream); //XSSFWorkbook 适用XLSX格式，HSSFWorkbook 适用XLS格式
+                stream.Close();
 
                 if (null == workbook)
                 {
@@ -147,12 +147,12 @@ public static class XExcelConfigLoader
                 if (workbook != null)
                     workbook.Close();
                 workbook = null;
-                var fileInfo = System.IO.File.Open(filepath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
+                var stream = System.IO.File.Open(filepath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
                 if (filepath.IndexOf(".xlsx") > 0)
-                    workbook =new NPOI.XSSF.UserModel.XSSFWorkbook(fileInfo); //XSSFWorkbook 适用XLSX格式，HSSFWorkbook 适用XLS格式
+                    workbook =new NPOI.XSSF.UserModel.XSSFWorkbook(stream); //XSSFWorkbook 适用XLSX格式，HSSFWorkbook 适用XLS格式
                 else if(filepath.IndexOf(".xls") > 0)
-                    workbook =new NPOI.HSSF.UserModel.HSSFWorkbook(fileInfo); //XSSFWorkbook 适用XLSX格式，HSSFWorkbook 适用XLS格式
-                fileInfo.Close();
+                    workbook =new NPOI.HSSF.UserModel.HSSFWorkbook(stream); //XSSFWorkbook 适用XLSX格式，HSSFWorkbook 适用XLS格式
+                stream.Close();
 
                 if (null == workbook)
                 {

@@ -481,10 +481,10 @@ namespace ExcelConfigExport
             foreach (var refFile in refList.Keys)
             {
                 
-                var patch = "";
-                if (HasCycle(refList, refFile,new HashSet<string>(), ref patch))
+                var path = "";
+                if (HasCycle(refList, refFile,new HashSet<string>(), ref path))
                 {
-                    Console.WriteLine(patch);
+                    Console.WriteLine(path);
                     return true;
                 }
             }
@@ -497,9 +497,9 @@ namespace ExcelConfigExport
         /// <param name="refList"></param>
         /// <param name="current"></param>
         /// <param name="visited"></param>
-        /// <param name="patch">环路路径记录，用于查询问题</param>
+        /// <param name="path">环路路径记录，用于查询问题</param>
         /// <returns></returns>
-        static bool HasCycle(Dictionary<string,List<string>> refList,string current, HashSet<string> visited,ref string patch)
+        static bool HasCycle(Dictionary<string,List<string>> refList,string current, HashSet<string> visited,ref string path)
         {
             if(visited.Contains(current))
                 return true;
@@ -508,8 +508,8 @@ namespace ExcelConfigExport
             {
                 foreach (var neighbour in neighbours)
                 {
-                    patch += current+"--->";
-                    if (HasCycle(refList, neighbour, visited, ref patch))
+                    path += current+"--->";
+                    if (HasCycle(refList, neighbour, visited, ref path))
                     {
                         return true;
                     }
@@ -577,11 +577,11 @@ namespace ExcelConfigExport
                     lineCnt++;
                     if (lineCnt == 1)//检查文本版本
                     {
-                        if (!int.TryParse(sLine, out int _revision))
+                        if (!int.TryParse(sLine, out int revision))
                         {
                             return;
                         }
-                        if (_revision != MD5FileVer)
+                        if (revision != MD5FileVer)
                         {
                             return;
                         }

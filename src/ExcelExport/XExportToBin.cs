@@ -140,9 +140,9 @@ static class Parse
         int rawsize = length;
         IntPtr buffer = Marshal.AllocHGlobal(rawsize);
         Marshal.Copy(arr, 0, buffer, rawsize);
-        BinHeader your_struct = (BinHeader)Marshal.PtrToStructure(buffer, typeof(BinHeader));
+        BinHeader header = (BinHeader)Marshal.PtrToStructure(buffer, typeof(BinHeader));
         Marshal.FreeHGlobal(buffer);
-        return your_struct;
+        return header;
     }
     public static byte[] ParseString(string str)
     {
@@ -172,7 +172,7 @@ static class Parse
     {
         string[] res = new string[Titles.Length];
         int skipOffset = 0;
-        int dkIndex = 0;
+        int colIndex = 0;
         foreach (string type in Types)
         {
             switch (type)
@@ -183,68 +183,68 @@ static class Parse
                 case "uint_key":
                 case "int_group":
                     {
-                        res[dkIndex] = Convert.ToString(line.Skip(skipOffset).Take(4).ToArray().FromBinaryToInt(0));
+                        res[colIndex] = Convert.ToString(line.Skip(skipOffset).Take(4).ToArray().FromBinaryToInt(0));
                         skipOffset += 4;
-                        dkIndex += 1;
+                        colIndex += 1;
                     }
                     break;
                 case "long":
                     {
-                        res[dkIndex] = Convert.ToString(line.Skip(skipOffset).Take(8).ToArray().FromBinaryToLong(0));
+                        res[colIndex] = Convert.ToString(line.Skip(skipOffset).Take(8).ToArray().FromBinaryToLong(0));
                         skipOffset += 8;
-                        dkIndex += 1;
+                        colIndex += 1;
                     }
                     break;
                 case "string":
                     {
-                        string cc = Types[dkIndex];
-                        string cn = Titles[dkIndex];
+                        string cc = Types[colIndex];
+                        string cn = Titles[colIndex];
                         int sLen = line.Skip(skipOffset).Take(4).ToArray().FromBinaryToInt(0);
                         int sPos = line.Skip(skipOffset + 4).Take(4).ToArray().FromBinaryToInt(0);
 
-                        res[dkIndex] = UnParseString(stringBlock.Skip(sPos).Take(sLen).ToArray());
+                        res[colIndex] = UnParseString(stringBlock.Skip(sPos).Take(sLen).ToArray());
                         skipOffset += 4;
                         skipOffset += 4;
-                        dkIndex += 1;
+                        colIndex += 1;
                     }
                     break;
                 case "FName":
                     {
-                        string cc = Types[dkIndex];
-                        string cn = Titles[dkIndex];
+                        string cc = Types[colIndex];
+                        string cn = Titles[colIndex];
                         int sLen = line.Skip(skipOffset).Take(4).ToArray().FromBinaryToInt(0);
                         int sPos = line.Skip(skipOffset + 4).Take(4).ToArray().FromBinaryToInt(0);
 
-                        res[dkIndex] = UnParseString(stringBlock.Skip(sPos).Take(sLen).ToArray());
+                        res[colIndex] = UnParseString(stringBlock.Skip(sPos).Take(sLen).ToArray());
                         skipOffset += 4;
                         skipOffset += 4;
-                        dkIndex += 1;
+                        colIndex += 1;
                     }
                     break;
                 case "string_lan":
                     {
-                        string cc = Types[dkIndex];
-                        string cn = Titles[dkIndex];
+                        string cc = Types[colIndex];
+                        string cn = Titles[colIndex];
                         int sLen = line.Skip(skipOffset).Take(4).ToArray().FromBinaryToInt(0);
                         int sPos = line.Skip(skipOffset + 4).Take(4).ToArray().FromBinaryToInt(0);
 
-                        res[dkIndex] = UnParseString(stringBlock.Skip(sPos).Take(sLen).ToArray());
+                        res[colIndex] = UnParseString(stringBlock.Skip(sPos).Take(sLen).ToArray());
                         skipOffset += 4;
                         skipOffset += 4;
-                        dkIndex += 1;
+                        colIndex += 1;
                     }
                     break;
                 case "string_key":
                     {
-                        string cc = Types[dkIndex];
-                        string cn = Titles[dkIndex];
+                        string cc = Types[colIndex];
+                        string cn = Titles[colIndex];
                         int sLen = line.Skip(skipOffset).Take(4).ToArray().FromBinaryToInt(0);
                         int sPos = line.Skip(skipOffset + 4).Take(4).ToArray().FromBinaryToInt(0);
 
-                        res[dkIndex] = UnParseString(stringBlock.Skip(sPos).Take(sLen).ToArray());
+                        res[colIndex] = UnParseString(stringBlock.Skip(sPos).Take(sLen).ToArray());
                         skipOffset += 4;
                         skipOffset += 4;
-                        dkIndex += 1;
+                        colIndex += 1;
                     }
                     break;
                 default:
@@ -277,10 +277,10 @@ class XExportToBin
     FileStream m_fstream;
     List<byte> m_contentStringList = new List<byte>();
 
-    public XExportToBin(string outPtah, string[] titles, string[] types, string[] bodys, List<int> internalIds)
+    public XExportToBin(string outPath, string[] titles, string[] types, string[] bodys, List<int> internalIds)
     {
         {
-            m_destFullPath = outPtah;
+            m_destFullPath = outPath;
             m_titles = titles;
             m_types = types;
             // 构造body
@@ -301,13 +301,13 @@ class XExportToBin
     {
         ExcelConfigExport.XExcelConfigLoader.Log(t, format, args);
     }
-    public void WriteHeaderLine(string[] heardLine, bool isType = false)
+    public void WriteHeaderLine(string[] headerLine, bool isType = false)
     {
         List<byte> list = new List<byte>();
         byte[] SplitFlag = Parse.ParseString(m_splitFlag);
-        for (int i = 0; i < heardLine.Length; i++)
+        for (int i = 0; i < headerLine.Length; i++)
         {
-            string item = heardLine[i];
+            string item = headerLine[i];
             if (i > 0)
             {
                 list.AddRange(SplitFlag);
@@ -399,7 +399,7 @@ class XExportToBin
     public int GetLineLength()
     {
         int length = 0;
-        int dkIndex = 0;
+        int colIndex = 0;
         foreach (string type in m_types)
         {
             int size = 0;
@@ -477,7 +477,7 @@ class XExportToBin
                 }
             }
             length += size;
-            dkIndex += 1;
+            colIndex += 1;
         }
         return length;
     }

@@ -66,15 +66,15 @@ namespace Welritra
 
         private void SetPos()
         {
-            int lP = 0;
-            int cc = 0;
+            int pos = 0;
+            int col = 0;
             if (ColPosList == null)
             {
                 ColPosList = new int[Titles.Length];
             }
             foreach (var item in Types)
             {
-                ColPosList[cc] = lP;
+                ColPosList[col] = pos;
                 switch (item)
                 {
                     case "int":
@@ -82,19 +82,19 @@ namespace Welritra
                     case "uint_key":
                     case "int_group":
                     case "int_key":
-                        lP += 4;
-                        cc++;
+                        pos += 4;
+                        col++;
                         break;
                     case "long":
-                        lP += 8;
-                        cc++;
+                        pos += 8;
+                        col++;
                         break;
                     case "string":
                     case "string_lan":
                     case "string_key":
-                        lP += 4;
-                        lP += 4;
-                        cc++;
+                        pos += 4;
+                        pos += 4;
+                        col++;
                         break;
                     default:
                         break;
@@ -206,9 +206,9 @@ namespace Welritra
             return GetParseStringPos(strlen, stringposition);
         }
 
-        private string GetParseStringPos(int strLen, int postion)
+        private string GetParseStringPos(int strLen, int position)
         {
-            return System.Text.Encoding.UTF8.GetString(m_stringBlock.Skip(postion).Take(strLen).ToArray());
+            return System.Text.Encoding.UTF8.GetString(m_stringBlock.Skip(position).Take(strLen).ToArray());
         }
 
         private int FromBinaryToInt(byte[] binaryBits, int offset = 0)

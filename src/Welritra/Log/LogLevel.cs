@@ -45,18 +45,18 @@ namespace Welritra.Log
             if (strLevel == null || strLevel.Length <= 0)
                 return Debug;
 
-            string a = strLevel.ToLower();
-            if (a == "tracedetail") //L
+            string name = strLevel.ToLower();
+            if (name == "tracedetail") //L
                 return TraceDetail;
-            if (a == "trace")       //T
+            if (name == "trace")       //T
                 return Trace;
-            if (a == "debug")       //D
+            if (name == "debug")       //D
                 return Debug;
-            if (a == "error")       //E
+            if (name == "error")       //E
                 return Error;
-            if (a == "fatal")       //F
+            if (name == "fatal")       //F
                 return Fatal;
-            if (a == "none")
+            if (name == "none")
                 return None;
 
             return Debug;

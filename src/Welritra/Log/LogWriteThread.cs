@@ -134,14 +134,14 @@ namespace Welritra.Log
             if (m_isClosed)
                 return;
             //构造日志记录
-            LogWriteRecord l = new LogWriteRecord();
-            l.FilePathName = filepathname;
-            l.LogMessage = message;
-            l.ShiftFile = shiftFile;
+            LogWriteRecord record = new LogWriteRecord();
+            record.FilePathName = filepathname;
+            record.LogMessage = message;
+            record.ShiftFile = shiftFile;
             lock (locker)
             {
                 //加上日志队列
-                m_logQueue.Enqueue(l);
+                m_logQueue.Enqueue(record);
             }
         }
 
