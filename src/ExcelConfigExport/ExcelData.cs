@@ -41,15 +41,12 @@ namespace ExcelConfigExport
             }
             int colNum = headerRow.LastCellNum; // 字段名
 
-            int nRowNum = rowNum;
-            int nColNum = colNum;
+            m_nRowNum = rowNum;
+            m_nColNum = colNum;
 
-            m_nRowNum = nRowNum;
-            m_nColNum = nColNum;
+            Log(ELogType.INFO, "--4>: 开始加载配置表单文件, 表单名:{0}, 总行数:{1} 总列数:{2}", worksheet.SheetName, rowNum, colNum);
 
-            Log(ELogType.INFO, "--4>: 开始加载配置表单文件, 表单名:{0}, 总行数:{1} 总列数:{2}", worksheet.SheetName, nRowNum, nColNum);
-
-            if (nRowNum < 3 || nColNum < 1)
+            if (rowNum < 3 || colNum < 1)
             {
                 Log(ELogType.ERROR, "数据表格式有误");
                 return false;
@@ -76,11 +73,11 @@ namespace ExcelConfigExport
                 ICell desCell = desRow?.GetCell(i);
                 XExcelColInfo info = new XExcelColInfo
                 {
-                    colName = (cell).ToString(),
+                    colName = cell.ToString(),
                     colIndex = i,
                     colShareType = share,
-                    colType = typeCell != null ? (typeCell).ToString() : "",
-                    desc = desCell != null ? (desCell).ToString() : "",
+                    colType = typeCell != null ? typeCell.ToString() : "",
+                    desc = desCell != null ? desCell.ToString() : "",
                 };
 
                 if(!m_colInfoMap.TryAdd(info.colName, info))
@@ -207,10 +204,10 @@ namespace ExcelConfigExport
                     IRow row = m_worksheet.GetRow(i);
                     if (row?.GetCell(colIndex) == null)
                         continue;
-                    string key = (row.GetCell(colIndex)).ToString();
+                    string key = row.GetCell(colIndex).ToString();
                     ICell cell = row.GetCell(self.colIndex);
 
-                    if (fillMode == 1 && cell != null && !string.IsNullOrEmpty((cell).ToString()) && !string.IsNullOrWhiteSpace((cell).ToString()))
+                    if (fillMode == 1 && cell != null && !string.IsNullOrEmpty(cell.ToString()) && !string.IsNullOrWhiteSpace(cell.ToString()))
                     {
                         //如果是水号的方式，则原表中有内容，就不需要填充水号内容了
                         continue;
@@ -238,7 +235,7 @@ namespace ExcelConfigExport
                         else
                         {
                             isWarn = true;
-                            cell.SetCellValue((otherCell).ToString());
+                            cell.SetCellValue(otherCell.ToString());
                             cell.SetCellType(CellType.String);
                         }
 
@@ -258,18 +255,17 @@ namespace ExcelConfigExport
         IWorkbook OpenExcel(string sFileName)
         {
             IWorkbook wb = null;
-            var sFilePath = sFileName;
-            m_fs = File.Open(sFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+            m_fs = File.Open(sFileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
 
-            if (sFilePath.IndexOf(".xlsx") > 0) // 2007版本
+            if (sFileName.IndexOf(".xlsx") > 0) // 2007版本
                 wb = new XSSFWorkbook(m_fs);
-            else if (sFilePath.IndexOf(".xls") > 0) // 2003版本
+            else if (sFileName.IndexOf(".xls") > 0) // 2003版本
                 wb = new HSSFWorkbook(m_fs);
             m_fs.Close();
 
             if (wb == null)
             {
-                Log(ELogType.ERROR, "ExcelData.OpenExcel 载入文件失败, 文件名:{0}", sFilePath);
+                Log(ELogType.ERROR, "ExcelData.OpenExcel 载入文件失败, 文件名:{0}", sFileName);
                 return null;
             }
             return wb;
@@ -279,8 +275,7 @@ namespace ExcelConfigExport
         {
             if (m_workbook != null)
             {
-                var sFilePath = file;
-                FileStream localFS = File.Open(sFilePath, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
+                FileStream localFS = File.Open(file, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
                 m_workbook.Write(localFS);
                 localFS.Close();
             }

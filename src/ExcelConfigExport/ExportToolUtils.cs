@@ -57,8 +57,7 @@ namespace ExcelConfigExport
                 using (StreamReader s = new StreamReader(fs))
                 {
                     string json = s.ReadToEnd();
-                    var temp = System.Text.Json.JsonSerializer.Deserialize<Dictionary<string, long>>(json);
-                    descFileInfo = temp;
+                    descFileInfo = System.Text.Json.JsonSerializer.Deserialize<Dictionary<string, long>>(json);
                 }
             }
         }
@@ -137,8 +136,7 @@ namespace ExcelConfigExport
                 using (StreamReader s = new StreamReader(fs))
                 {
                     string json = s.ReadToEnd();
-                    var temp = System.Text.Json.JsonSerializer.Deserialize<Dictionary<string, Dictionary<string, HashSet<object>>>>(json);
-                    RefIndexList = temp;
+                    RefIndexList = System.Text.Json.JsonSerializer.Deserialize<Dictionary<string, Dictionary<string, HashSet<object>>>>(json);
                 }
             }
         }
@@ -159,8 +157,7 @@ namespace ExcelConfigExport
                 using (StreamReader s = new StreamReader(fs))
                 {
                     string json = s.ReadToEnd();
-                    var temp = System.Text.Json.JsonSerializer.Deserialize<Dictionary<int,HashSet<string>>> (json);
-                    m_GroupExcelFile = temp;
+                    m_GroupExcelFile = System.Text.Json.JsonSerializer.Deserialize<Dictionary<int,HashSet<string>>> (json);
                 }
             }
         }

@@ -26,8 +26,7 @@ namespace ExcelConfigExport
             }
             Console.WriteLine("正在加载internalId 缓存................................");
             string json = File.ReadAllText(FileName);
-            var jsonInfo = JsonSerializer.Deserialize<Dictionary<string, Dictionary<string, int>>>(json);
-            _internalIdMap = jsonInfo;
+            _internalIdMap = JsonSerializer.Deserialize<Dictionary<string, Dictionary<string, int>>>(json);
             Console.WriteLine("加载internalId 缓存完毕................................");
         }
 
@@ -190,8 +189,7 @@ namespace ExcelConfigExport
                 throw new Exception("申请Internal Id，存在错误 tableName" + tableName);
             }
 
-            bool addTable = _internalIdMap.TryGetValue(tableName, out Dictionary<string, int> detailMap);
-            if (!addTable)
+            if (!_internalIdMap.TryGetValue(tableName, out Dictionary<string, int> detailMap))
             {
                 detailMap = new Dictionary<string, int>();
                 _internalIdMap.Add(tableName, detailMap);

@@ -211,8 +211,7 @@ namespace ExcelConfigExport
                         return string.Empty;
                     else
                     {
-                        object oResult = System.Activator.CreateInstance(CsType);
-                        return oResult;
+                        return System.Activator.CreateInstance(CsType);
                     }
                 }
 
@@ -341,7 +340,6 @@ namespace ExcelConfigExport
             switch (e)
             {
                 case ECodeLanguageType.Language_CS:
-                    string tar = XConfigData.MappingJsonName(this.DataType.CsName, false);
                     // For DefName "hp" this gives "int hpCount".
                     return string.Format("int {0}", this.DefName + "Count");
             }

@@ -13,8 +13,7 @@ static class Parse
     // Extention method
     public static byte[] IntToBinaryBits(this int integer, int resultSize = 32)
     {
-        byte[] by;
-        by = new byte[4];
+        byte[] by = new byte[4];
         by[3] = (byte)((integer >> 24) & 0xFF);
         by[2] = (byte)((integer >> 16) & 0xFF);
         by[1] = (byte)((integer >> 8) & 0xFF);
@@ -25,8 +24,7 @@ static class Parse
     // Extention method
     public static byte[] LongToBinaryBits(this long integer, int resultSize = 64)
     {
-        byte[] by;
-        by = new byte[8];
+        byte[] by = new byte[8];
 
         by[7] = (byte)((integer >> 56) & 0xFF);
         by[6] = (byte)((integer >> 48) & 0xFF);
@@ -98,7 +96,7 @@ static class Parse
 
     public static Int64 FromBinaryToLong(this byte[] binaryBits, int offset = 0)
     {
-        Int64 value = ((Int64)binaryBits[offset]) 
+        return ((Int64)binaryBits[offset]) 
                 | (((Int64)binaryBits[offset + 1] & 0xff) << 8) 
                 | (((Int64)binaryBits[offset + 2] & 0xff) << 16) 
                 | (((Int64)binaryBits[offset + 3] & 0xff) << 24) 
@@ -106,13 +104,11 @@ static class Parse
                 | (((Int64)binaryBits[offset + 5] & 0xff) << 40) 
                 | (((Int64)binaryBits[offset + 6] & 0xff) << 48) 
                 | (((Int64)binaryBits[offset + 7] & 0xff) << 56);
-        return value;
     }
 
     public static Int32 FromBinaryToInt(this byte[] binaryBits, int offset = 0)
     {
-        Int32 value = ((Int32)binaryBits[offset]) | ((Int32)binaryBits[offset + 1] & 0xff) << 8 | ((Int32)binaryBits[offset + 2] & 0xff) << 16 | ((Int32)binaryBits[offset + 3] & 0xff) << 24;
-        return value;
+        return binaryBits[offset] | (binaryBits[offset + 1] & 0xff) << 8 | (binaryBits[offset + 2] & 0xff) << 16 | (binaryBits[offset + 3] & 0xff) << 24;
     }
 
     public static byte[] ListIntToByte(List<int> intList)
@@ -137,9 +133,8 @@ static class Parse
     }
     public static BinHeader Byte2Struct(byte[] arr, int length)
     {
-        int rawsize = length;
-        IntPtr buffer = Marshal.AllocHGlobal(rawsize);
-        Marshal.Copy(arr, 0, buffer, rawsize);
+        IntPtr buffer = Marshal.AllocHGlobal(length);
+        Marshal.Copy(arr, 0, buffer, length);
         BinHeader header = (BinHeader)Marshal.PtrToStructure(buffer, typeof(BinHeader));
         Marshal.FreeHGlobal(buffer);
         return header;
@@ -147,8 +142,7 @@ static class Parse
     public static byte[] ParseString(string str)
     {
         if (str == null) str = "";
-        byte[] bytes = Encoding.UTF8.GetBytes(str);
-        return bytes;
+        return Encoding.UTF8.GetBytes(str);
     }
     public static string UnParseString(byte[] data)
     {
@@ -165,8 +159,7 @@ static class Parse
             }
         }
         data = list.ToArray();
-        string r = Encoding.UTF8.GetString(data);
-        return r;
+        return Encoding.UTF8.GetString(data);
     }
     public static string[] ParseByteLine(byte[] line, string[] Titles, string[] Types, byte[] stringBlock)
     {
@@ -197,8 +190,6 @@ static class Parse
                     break;
                 case "string":
                     {
-                        string cc = Types[colIndex];
-                        string cn = Titles[colIndex];
                         int sLen = line.Skip(skipOffset).Take(4).ToArray().FromBinaryToInt(0);
                         int sPos = line.Skip(skipOffset + 4).Take(4).ToArray().FromBinaryToInt(0);
 
@@ -210,8 +201,6 @@ static class Parse
                     break;
                 case "FName":
                     {
-                        string cc = Types[colIndex];
-                        string cn = Titles[colIndex];
                         int sLen = line.Skip(skipOffset).Take(4).ToArray().FromBinaryToInt(0);
                         int sPos = line.Skip(skipOffset + 4).Take(4).ToArray().FromBinaryToInt(0);
 
@@ -223,8 +212,6 @@ static class Parse
                     break;
                 case "string_lan":
                     {
-                        string cc = Types[colIndex];
-                        string cn = Titles[colIndex];
                         int sLen = line.Skip(skipOffset).Take(4).ToArray().FromBinaryToInt(0);
                         int sPos = line.Skip(skipOffset + 4).Take(4).ToArray().FromBinaryToInt(0);
 
@@ -236,8 +223,6 @@ static class Parse
                     break;
                 case "string_key":
                     {
-                        string cc = Types[colIndex];
-                        string cn = Titles[colIndex];
                         int sLen = line.Skip(skipOffset).Take(4).ToArray().FromBinaryToInt(0);
                         int sPos = line.Skip(skipOffset + 4).Take(4).ToArray().FromBinaryToInt(0);
 
@@ -484,7 +469,7 @@ class XExportToBin
 
     public void WriteContent()
     {
-        var error = (Exception)null;
+        Exception error = null;
         int lineIndex = 0;
         foreach (string[] line in m_body)
         {
@@ -523,7 +508,6 @@ class XExportToBin
                         break;
                     case ("long"):
                         {
-                            List<byte> tb = Parse.LongToBinaryBits(Convert.ToInt64(content)).ToList();
                             templist.AddRange(Parse.LongToBinaryBits(Convert.ToInt64(content)));
                         }
                         break;

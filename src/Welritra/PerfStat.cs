@@ -144,8 +144,8 @@ namespace Welritra
                 }
             }
 
-            double totalTime = (double)rootTick / (double)Stopwatch.Frequency;
-            double logicTime = (double)logicMs / (double)1000;
+            double totalTime = (double)rootTick / Stopwatch.Frequency;
+            double logicTime = logicMs / 1000.0;
             TraceLog.Debug("PerfStat.LogAll logicTime {0:N3} cpuTime {1:N3} cpuFreq {2} LogLevel {3}", logicTime, totalTime, Stopwatch.Frequency, TraceLog.GetLogLevel());
         }
 

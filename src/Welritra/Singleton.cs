@@ -28,18 +28,18 @@ namespace Welritra
             get
             {
                 // 这里之所以要双检查，目的是降低线程锁竞争。
-                if (Singleton<T>._instance == null)
+                if (_instance == null)
                 {
-                    lock (Singleton<T>.syslock)
+                    lock (syslock)
                     {
-                        if (Singleton<T>._instance == null)
+                        if (_instance == null)
                         {
-                            Singleton<T>._instance = new T();
+                            _instance = new T();
                         }
                     }
                 }
 
-                return Singleton<T>._instance;
+                return _instance;
             }
         }
     }

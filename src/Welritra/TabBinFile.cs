@@ -32,7 +32,7 @@ namespace Welritra
             GetHeader(content);
             int bodyLength = LineCount * LineLength;
             m_bodyBlock = content.Skip(4 + headerLength).Take(bodyLength).ToArray();
-            m_stringBlock = content.Skip(4 + headerLength + bodyLength).Take(content.Length - (4 + headerLength + bodyLength)).ToArray().ToList();
+            m_stringBlock = content.Skip(4 + headerLength + bodyLength).Take(content.Length - (4 + headerLength + bodyLength)).ToList();
             ColCount = Titles.Length;
             SetPos();
 
@@ -169,7 +169,7 @@ namespace Welritra
                 CurrentColIndex++;
             }
 
-            return (Int32)((m_bodyBlock[colpos] & 0xff) | ((m_bodyBlock[colpos + 1] & 0xff) << 8) | ((m_bodyBlock[colpos + 2] & 0xff) << 16) | ((m_bodyBlock[colpos + 3] & 0xff) << 24));
+            return (m_bodyBlock[colpos] & 0xff) | ((m_bodyBlock[colpos + 1] & 0xff) << 8) | ((m_bodyBlock[colpos + 2] & 0xff) << 16) | ((m_bodyBlock[colpos + 3] & 0xff) << 24);
         }
         public Int64 GetlongByIndex()
         {
@@ -213,13 +213,11 @@ namespace Welritra
 
         private int FromBinaryToInt(byte[] binaryBits, int offset = 0)
         {
-            var number = (Int32)((binaryBits[offset] & 0xff) | ((binaryBits[offset + 1] & 0xff) << 8) | ((binaryBits[offset + 2] & 0xff) << 16) | ((binaryBits[offset + 3] & 0xff) << 24));
-            return number;
+            return (binaryBits[offset] & 0xff) | ((binaryBits[offset + 1] & 0xff) << 8) | ((binaryBits[offset + 2] & 0xff) << 16) | ((binaryBits[offset + 3] & 0xff) << 24);
         }
         private long FromBinaryToLong(byte[] binaryBits, int offset = 0)
         {
-            var number = (long)(binaryBits[offset] & 0xff) | ((long)(binaryBits[offset + 1] & 0xff) << 8) | ((long)(binaryBits[offset + 2] & 0xff) << 16) | ((long)(binaryBits[offset + 3] & 0xff) << 24) | ((long)(binaryBits[offset + 4] & 0xff) << 32) | ((long)(binaryBits[offset + 5] & 0xff) << 40) | ((long)(binaryBits[offset + 6] & 0xff) << 48) | ((long)(binaryBits[offset + 7] & 0xff) << 56);
-            return number;
+            return (long)(binaryBits[offset] & 0xff) | ((long)(binaryBits[offset + 1] & 0xff) << 8) | ((long)(binaryBits[offset + 2] & 0xff) << 16) | ((long)(binaryBits[offset + 3] & 0xff) << 24) | ((long)(binaryBits[offset + 4] & 0xff) << 32) | ((long)(binaryBits[offset + 5] & 0xff) << 40) | ((long)(binaryBits[offset + 6] & 0xff) << 48) | ((long)(binaryBits[offset + 7] & 0xff) << 56);
         }
 
         public UInt32 Getuint(string strColName)
