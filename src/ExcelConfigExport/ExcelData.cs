@@ -33,7 +33,7 @@ namespace ExcelConfigExport
         bool Init(IWorkbook workbook, ISheet worksheet)
         {
             int rowNum = worksheet.LastRowNum + 1;
-            IRow headerRow = worksheet.GetRow(0); // 表头 名字
+            IRow headerRow = worksheet.GetRow((int)EConfigHeadType.CodeName); // 表头 名字
             if (headerRow == null)
             {
                 Log(ELogType.DEBUG, "配置表单{0}为空", worksheet.SheetName);
@@ -52,9 +52,9 @@ namespace ExcelConfigExport
                 return false;
             }
 
-            IRow clientRow = worksheet.GetRow(2);//客户端服务端支持
-            IRow typeRow = worksheet.GetRow(1); //类型
-            IRow desRow = worksheet.GetRow(3); //列描述
+            IRow clientRow = worksheet.GetRow((int)EConfigHeadType.ShareType);//客户端服务端支持
+            IRow typeRow = worksheet.GetRow((int)EConfigHeadType.DataType); //类型
+            IRow desRow = worksheet.GetRow((int)EConfigHeadType.Desc); //列描述
 
             for (int i=0;i<=colNum;i++)
             {
@@ -149,10 +149,10 @@ namespace ExcelConfigExport
 
         public XExcelColInfo CreateCol(XExcelColInfo info)
         {
-            IRow headerRow = m_worksheet.GetRow(0); //名字
-            IRow clientRow = m_worksheet.GetRow(2); //客户端服务端支持
-            IRow typeRow = m_worksheet.GetRow(1); //类型
-            IRow desRow = m_worksheet.GetRow(3) ?? m_worksheet.CreateRow(3); //列描述
+            IRow headerRow = m_worksheet.GetRow((int)EConfigHeadType.CodeName); //名字
+            IRow clientRow = m_worksheet.GetRow((int)EConfigHeadType.ShareType); //客户端服务端支持
+            IRow typeRow = m_worksheet.GetRow((int)EConfigHeadType.DataType); //类型
+            IRow desRow = m_worksheet.GetRow((int)EConfigHeadType.Desc) ?? m_worksheet.CreateRow((int)EConfigHeadType.Desc); //列描述
             var cell = headerRow.CreateCell(m_nColNum++);
             cell.SetCellValue(info.colName);
             var shareCell = clientRow.CreateCell(cell.ColumnIndex);
@@ -199,7 +199,7 @@ namespace ExcelConfigExport
                 }
                 
 
-                for (var i = 4; i < m_nRowNum; i++)
+                for (var i = (int)EConfigHeadType.Count; i < m_nRowNum; i++)
                 {
                     IRow row = m_worksheet.GetRow(i);
                     if (row?.GetCell(colIndex) == null)
@@ -207,7 +207,7 @@ namespace ExcelConfigExport
                     string key = row.GetCell(colIndex).ToString();
                     ICell cell = row.GetCell(self.colIndex);
 
-                    if (fillMode == 1 && cell != null && !string.IsNullOrEmpty(cell.ToString()) && !string.IsNullOrWhiteSpace(cell.ToString()))
+                    if (fillMode == (int)ExcelMergeFillMode.OnlyBlank && cell != null && !string.IsNullOrEmpty(cell.ToString()) && !string.IsNullOrWhiteSpace(cell.ToString()))
                     {
                         //如果是水号的方式，则原表中有内容，就不需要填充水号内容了
                         continue;
