@@ -1,7 +1,7 @@
 namespace ExcelConfigExport.Tests;
 
 /// <summary>
-/// The workbooks of issue 2's tries: two enums, Item (two sheets, every kind of column), PayDiamond
+/// The sample workbooks: two enums, Item (two sheets, every kind of column), PayDiamond
 /// and a Shop table in an upper-case subfolder that references Item.
 /// </summary>
 public static class Fixtures
