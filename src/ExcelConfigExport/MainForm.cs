@@ -193,7 +193,7 @@ namespace ExcelConfigExport
                 throw new InvalidOperationException("配置表存在循环引用");
             }
 
-            var ret1 = true;
+            var allExported = true;
 
             // 其次加载数据，如果引用数据没有初始化，则引用为null
             foreach (XExportInfo One in m_XmlCfg.m_AllExcelFile.Values)
@@ -217,7 +217,7 @@ namespace ExcelConfigExport
                 outeds.Add(One.ClassName);
                 m_XmlCfg.m_RepeatList.TryGetValue(One.ClassName, out var excelName);
                 bool ret = ExportOne(excelName);
-                ret1 &= ret;
+                allExported &= ret;
                 if (ret)
                 {
                     m_exportNum++;
@@ -230,7 +230,7 @@ namespace ExcelConfigExport
             ExportMgr();
             if (XExportXmlCfg.IsBin)
                 new ExcelExport.ExportMgr().Handle();
-            ExportToolUtils.Save(ret1);
+            ExportToolUtils.Save(allExported);
         }
 
 
